@@ -29,8 +29,9 @@ namespace UnityEngine {
 		internal readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		internal HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysPressed = new HashSet<KeyCode>();
 		internal List<Control> pass;
-		internal string press, typed, setControl;
-		internal float setValue;
+		internal readonly List<string> presses = new List<string>();
+		internal readonly Dictionary<string, float> sets = new Dictionary<string, float>();
+		internal string typed;
 		internal bool cursorLocked, queueRunning = true;
 		internal Session session;
 		internal NetworkPlayer player = new NetworkPlayer(-1);
@@ -111,9 +112,9 @@ namespace UnityEngine {
 		}
 
 		// What the host does to this copy: it answers in the copy's next step.
-		public void Press(string control) { press = control.Trim(); }
+		public void Press(string control) { presses.Add(control.Trim()); }
 		public void Type(string text) { typed = text; }
-		public void Set(string control, float value) { setControl = control.Trim(); setValue = value; }
+		public void Set(string control, float value) { sets[control.Trim()] = value; }
 		public void Key(KeyCode key) { keysPressed.Add(key); }
 		public void Axis(string name, float value) { axes[name] = value; }
 
@@ -155,9 +156,10 @@ namespace UnityEngine {
 			pass = new List<Control>();
 			Send("OnGUI");
 			Controls = pass;
-			if ((press ?? setControl) != null)
-				Output?.Invoke("[" + Number + "] nothing to press: " + (press ?? setControl));
-			press = setControl = null;
+			foreach (string key in presses.Concat(sets.Keys))
+				Output?.Invoke("[" + Number + "] nothing to press: " + key);
+			presses.Clear();
+			sets.Clear();
 
 			if (pendingLevel != null) {
 				string level = pendingLevel;
@@ -234,12 +236,17 @@ namespace UnityEngine {
 			return true;
 		}
 
-		// Answers whether the host meant this control, the last drawn, by its number or text, once.
-		internal bool Hit(ref string key, Control c) {
-			if (key == null || (int.TryParse(key, out int n) ? n != pass.Count - 1 : !key.Equals(c.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
-				return false;
-			key = null;
-			return true;
+		// Whether the host meant this control, the last drawn, by its number or its text.
+		internal bool Means(string key, Control c) {
+			return int.TryParse(key, out int n) ? n == pass.Count - 1 : key.Equals(c.Text.Trim(), StringComparison.OrdinalIgnoreCase);
+		}
+
+		// Answers a press of this control once.
+		internal bool Pressed(Control c) {
+			int i = presses.FindIndex(k => Means(k, c));
+			if (i >= 0)
+				presses.RemoveAt(i);
+			return i >= 0;
 		}
 
 		// The screen: the controls of the last GUI pass, the active objects and the cursor.

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine, not the engine itself: immediate-mode GUI that records each
 // control of a pass for the host to read and press, and the input and screen the host sets.
+using System.Linq;
+
 namespace UnityEngine {
 	// One control of a GUI pass: its kind, text and value.
 	public class Control {
@@ -23,7 +25,7 @@ namespace UnityEngine {
 		}
 
 		public static void Box(Rect position, string text) { Draw("Box", text); }
-		public static bool Button(Rect position, string text) { return Copy.Current.Hit(ref Copy.Current.press, Draw("Button", text)); }
+		public static bool Button(Rect position, string text) { return Copy.Current.Pressed(Draw("Button", text)); }
 
 		// The window's title, then its contents at once.
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) {
@@ -47,10 +49,10 @@ namespace UnityEngine {
 
 		public static void Box(string text, params GUILayoutOption[] options) { GUI.Draw("Box", text); }
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Draw("Label", text); }
-		public static bool Button(string text, params GUILayoutOption[] options) { return Copy.Current.Hit(ref Copy.Current.press, GUI.Draw("Button", text)); }
+		public static bool Button(string text, params GUILayoutOption[] options) { return Copy.Current.Pressed(GUI.Draw("Button", text)); }
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) {
-			return Copy.Current.Hit(ref Copy.Current.press, GUI.Draw("Toggle", text, value)) ? !value : value;
+			return Copy.Current.Pressed(GUI.Draw("Toggle", text, value)) ? !value : value;
 		}
 
 		// The text the host typed last goes to the next field drawn.
@@ -66,8 +68,13 @@ namespace UnityEngine {
 
 		public static float HorizontalScrollbar(float value, float size, float leftValue, float rightValue, params GUILayoutOption[] options) {
 			Copy copy = Copy.Current;
-			bool set = copy.Hit(ref copy.setControl, GUI.Draw("Scrollbar", "", value + " of " + leftValue + " to " + rightValue));
-			return set ? Mathf.Clamp(copy.setValue, leftValue, rightValue - size) : value;
+			Control bar = GUI.Draw("Scrollbar", "", value + " of " + leftValue + " to " + rightValue);
+			string key = copy.sets.Keys.FirstOrDefault(k => copy.Means(k, bar));
+			if (key == null)
+				return value;
+			value = copy.sets[key];
+			copy.sets.Remove(key);
+			return Mathf.Clamp(value, leftValue, rightValue - size);
 		}
 	}
 
