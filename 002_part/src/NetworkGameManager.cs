@@ -242,7 +242,7 @@ public class NetworkGameManager : MonoBehaviour {
 				flwr.currentOwnedTeam = -1;
 				
 				for(int i = 0 ; i < userModels.Length ; i++)
-					if(player == Network.player){
+					if(player == Network.player && userModels[i].currentNetworkPlayer == player){
 						userModels[i].BondRemoveCommand(followerID,player);
 						break;						
 					} else if(userModels[i].currentNetworkPlayer == player){
@@ -290,7 +290,7 @@ public class NetworkGameManager : MonoBehaviour {
 				int userID;	
 				
 				for(userID = 0 ; userID < userModels.Length ; userID++)
-					if(player == Network.player){
+					if(player == Network.player && userModels[userID].currentNetworkPlayer == player){
 						userModels[userID].BondRequestRespose(followerID,player);						
 						break;
 					} else if(userModels[userID].currentNetworkPlayer == player){

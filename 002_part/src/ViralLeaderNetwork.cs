@@ -242,13 +242,13 @@ public class ViralLeaderNetwork : MonoBehaviour
 					// rules below allow it; the server still decides.
 					bool canBreakBond = false;	
 
-					// The follower's owning team is compared with the team of its controlling
-					// player. If they match, breakOwnTeamBonds applies, otherwise breakEnemyBonds.
+					// The follower's owning team is compared with the team of this copy's own
+					// user. If they match, breakOwnTeamBonds applies, otherwise breakEnemyBonds.
 					// A non-team game always allows it.
 					if (gameManager.gameFields.isTeamGame)
 					{
 						//Check if the user i hit owns the follower
-						if (vf.currentOwnedTeam == gameManager.networkController.GetUser(vf.currentNetworkPlayer).team)
+						if (vf.currentOwnedTeam == gameManager.networkController.GetUser(Network.player).team)
 						{
 							// If on my team
 							if (gameManager.gameFields.breakOwnTeamBonds)
