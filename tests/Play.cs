@@ -12,6 +12,7 @@ public static class Play
 	{
 		Copy.Reset();
 		Copy.Output = null;
+		UnityEngine.Random.seed = 1;
 		Scenes.Register();
 		Copy[] all = Enumerable.Range(0, copies).Select(i => new Copy()).ToArray();
 		foreach (Copy c in all)
@@ -38,14 +39,15 @@ public static class Play
 		Run(wait);
 	}
 
-	// The texts drawn on a copy's screen while the game runs that long.
-	public static HashSet<string> Seen(this Copy c, float seconds)
+	// The texts drawn on each copy's screen while the game runs that long.
+	public static HashSet<string>[] Seen(float seconds, params Copy[] copies)
 	{
-		var seen = new HashSet<string>();
+		HashSet<string>[] seen = copies.Select(c => new HashSet<string>()).ToArray();
 		for (float t = 0; t < seconds; t += Copy.Step)
 		{
 			Run(Copy.Step);
-			seen.UnionWith(c.Controls.Select(x => x.Text));
+			for (int i = 0; i < copies.Length; i++)
+				seen[i].UnionWith(copies[i].Controls.Select(x => x.Text));
 		}
 		return seen;
 	}

@@ -1,0 +1,165 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class NetworkTests
+{
+	// The Network scene on that many copies: the first hosts, the others join it in turn.
+	static Copy[] Game(int copies, int joining = int.MaxValue)
+	{
+		Copy[] all = Play.Start("Network", copies);
+		all[0].Click("Host", 1.5f);
+		foreach (Copy c in all.Skip(1).Take(joining))
+			c.Click("Connect", 0.5f);
+		return all;
+	}
+
+	// Every client ready, then the server starts a game; leaders come a second later.
+	static Copy[] Started(Copy[] all)
+	{
+		foreach (Copy c in all.Skip(1))
+			c.Press("Ready");
+		Play.Run(0.5f);
+		all[0].Click("Start", 1.5f);
+		return all;
+	}
+
+	static NetworkPlayer Player(Copy c)
+	{
+		c.Enter();
+		return Network.player;
+	}
+
+	static NetworkController Net(Copy c) { return c.Get<NetworkController>("Network"); }
+	static GameFields Fields(Copy c) { return c.Get<NetworkGameManager>("Game Manager").gameFields; }
+	static ViralFollowerNetwork Follower(Copy c, int n) { return c.Get<ViralFollowerNetwork>("Follower " + n); }
+	static Transform Own(Copy c) { return c.Objects.Single(o => o.tag == "Player").transform; }
+	static string[] Users(Copy c) { return c.Controls.Where(x => x.Text.StartsWith("User : ")).Select(x => x.Text).ToArray(); }
+	static int[] Teams(Copy on, Copy[] all) { return all.Select(u => Net(on).GetUser(Player(u)).team).ToArray(); }
+
+	// Puts the copy's own leader on a follower as that copy sees it.
+	static void Touch(Copy c, int follower, float wait = 0.5f)
+	{
+		Own(c).position = Follower(c, follower).transform.position;
+		Play.Run(wait);
+	}
+
+	static void Near(Vector3 expected, Vector3 actual)
+	{
+		Assert.True(Vector3.Distance(expected, actual) < 0.1f, "expected " + expected + ", was " + actual);
+	}
+
+	[Fact]
+	public void ConnectionTestLogsItsResult()
+	{
+		Copy c = Play.Start("Network")[0];
+		Play.Run(0.5f);
+		Assert.Empty(c.Log);
+		Play.Run(1);
+		Assert.Contains(c.Log.Single(), new[] { "Directly connectable public IP address.", "Problem determining NAT capabilities",
+			"NAT punchthrough capable. Can connect to all servers and receive connections from all clients. Enabling NAT punchthrough functionality." });
+	}
+
+	[Fact]
+	public void HostRegistersTheGameThatTheListShows()
+	{
+		Copy[] all = Play.Start("Network", 3);
+		Play.Run(1.5f);
+		Assert.True(all[2].Shows("No Games Found.."));
+		all[0].Type("Arena");
+		all[0].Click("Host", 2);
+		Assert.True(all[0].Shows("FollowMe Net Lobby") && all[0].Shows("Start") && all[0].Shows("#Players : 1"));
+		Assert.Equal(new[] { "Arena ", "1 : 4", " Map", " Mode", "Connect" }, all[2].Controls.Skip(6).Take(5).Select(x => x.Text));
+		all[1].Click("Connect", 2);
+		Assert.True(all[2].Shows("2 : 4"));
+		Play.NoErrors(all);
+	}
+
+	[Fact]
+	public void JoinListsEveryUserSortedByNameAndAFullServerRefuses()
+	{
+		Copy[] all = Game(5);
+		Assert.Equal(4, Users(all[0]).Length);
+		string[] names = Net(all[0]).playerList.Select(u => u.name).ToArray();
+		Assert.Equal(names.OrderBy(u => u, System.StringComparer.CurrentCulture), names);
+		foreach (Copy c in all.Take(4))
+			Assert.Equal(names, Net(c).playerList.Select(u => u.name));
+		Assert.Equal("Failed To Connect(SS) info : TooManyConnectedPlayers", all[4].Log.Last());
+		Assert.True(all[4].Shows("FollowMe Net Example"));
+		Play.NoErrors(all);
+	}
+
+	[Fact]
+	public void ReadyMarksTheUserOnEveryCopy()
+	{
+		Copy[] all = Game(2);
+		all[1].Click("Ready", 0.5f);
+		Assert.All(all, c => Assert.Single(c.Controls, x => x.Text == "*"));
+		all[1].Click("Ready", 0.5f);
+		Assert.All(all, c => Assert.DoesNotContain(c.Controls, x => x.Text == "*"));
+	}
+
+	[Fact]
+	public void NewUsersGoToTheSmallerTeamAndSwapsKeepTeamsBalanced()
+	{
+		Copy[] all = Game(4);
+		Assert.Equal(new[] { 0, 1, 0, 1 }, Teams(all[0], all));
+		Assert.True(all[1].Shows("----Team Blue ----") && all[1].Shows("----Team Red ----"));
+		// Blue 2 : red 2 lets a blue client go red; blue 1 : red 3 refuses the server.
+		all[2].Click("Swap Team", 0.5f);
+		all[0].Click("Swap Team", 0.5f);
+		foreach (Copy c in all)
+			Assert.Equal(new[] { 0, 1, 1, 1 }, Teams(c, all));
+	}
+
+	[Fact]
+	public void ServerSetsTheOptionsBeforeAGameAndClientsOnlySeeThem()
+	{
+		Copy[] all = Game(2);
+		foreach (Copy c in all)
+			c.Press("Options");
+		Play.Run(0.1f);
+		string[] options = { "[Is Team Game]", "[Friendly Fire]", "[Break Own Bonds]", "[Break Enemy Bonds]", "[Follower break with Parent]" };
+		foreach (string option in options)
+			all[0].Press(all[0].After(option));
+		all[1].Press(all[1].After("[Follower break with Parent]"));
+		Play.Run(0.5f);
+		foreach (Copy c in all)
+		{
+			GameFields f = Fields(c);
+			Assert.Equal(new[] { false, false, false, false, true },
+				new[] { f.isTeamGame, f.breakOwnTeamBonds, f.breakOwnBonds, f.breakEnemyBonds, f.followersBreakWithParent });
+		}
+		all[0].Click("Options");
+		Started(all);
+		all[0].Click("Options");
+		all[0].Click(all[0].After("[Is Team Game]"));
+		Assert.False(Fields(all[0]).isTeamGame);
+	}
+
+	[Fact]
+	public void StartNeedsEnoughReadyUsersThenGivesEachUserALeaderToControl()
+	{
+		Copy[] all = Game(2, 0);
+		all[0].Click("Start");
+		Assert.Contains("1 Players Needed", Play.Seen(2, all[0])[0]);
+		all[1].Click("Connect", 0.5f);
+		all[0].Click("Start");
+		Assert.Contains("Players Not Ready", Play.Seen(3, all[0])[0]);
+		Started(all);
+		Assert.True(Fields(all[1]).gameStarted);
+		foreach (Copy c in all)
+		{
+			Assert.Single(c.Objects, o => o.tag == "Remote");
+			Assert.Equal("User : " + Own(c).name, Users(c)[System.Array.IndexOf(all, c) == 0 ? 0 : 1]);
+		}
+		Vector3 start = Own(all[1]).position;
+		all[1].Axis("Vertical", 1);
+		Play.Run(1);
+		Near(start + new Vector3(0, 0, 10), Own(all[1]).position);
+		all[1].Axis("Vertical", 0);
+		Play.Run(0.2f);
+		Near(Own(all[1]).position, all[0].Find(Own(all[1]).name).transform.position);
+		Assert.Equal(-30, Own(all[0]).position.z);
+	}
+}
