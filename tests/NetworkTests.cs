@@ -162,4 +162,91 @@ public class NetworkTests
 		Near(Own(all[1]).position, all[0].Find(Own(all[1]).name).transform.position);
 		Assert.Equal(-30, Own(all[0]).position.z);
 	}
+
+	[Fact]
+	public void LeadersBondFreeFollowersAndBreakOthersInAFreeForAllAndTheirOwn()
+	{
+		Copy[] all = Game(2);
+		all[0].Click("Options");
+		all[0].Click(all[0].After("[Is Team Game]"));
+		all[0].Click("Options");
+		Started(all);
+		Touch(all[1], 6);
+		foreach (Copy c in all)
+			Assert.Contains(c.Controls, x => x.Text == "Score : 1");
+		// The chain follows its owner, on the server and as the client sees it.
+		Own(all[1]).position = new Vector3(0, 0, -20);
+		Play.Run(3);
+		foreach (Copy c in all)
+			Near(Own(all[1]).TransformPoint(0, 0, -2), Follower(c, 6).transform.position);
+		Touch(all[0], 6);
+		Assert.False(Follower(all[0], 6).bonded);
+		Touch(all[1], 7);
+		Play.Run(3);
+		Touch(all[1], 7, 0.1f);
+		Own(all[1]).position = new Vector3(0, 0, 30);
+		Play.Run(0.5f);
+		Assert.False(Follower(all[1], 7).bonded);
+		foreach (Copy c in all)
+			Assert.Contains(c.Controls, x => x.Text == "Score : 0");
+		Play.NoErrors(all);
+	}
+
+	[Fact]
+	public void ServerSortingSecondBondsFollowersToItsOwnLeader()
+	{
+		Copy[] all = Play.Start("Network", 2);
+		UnityEngine.Random.seed = Enumerable.Range(0, 100).First(s =>
+		{
+			UnityEngine.Random.seed = s;
+			return string.Compare("Guest" + UnityEngine.Random.Range(0, 100), "Guest" + UnityEngine.Random.Range(0, 100)) > 0;
+		});
+		all[0].Click("Host", 1.5f);
+		all[1].Click("Connect", 0.5f);
+		Started(all);
+		Assert.Equal(Own(all[0]).name, Net(all[0]).playerList[1].name);
+		Touch(all[0], 6);
+		Own(all[0]).position = new Vector3(0, 0, -20);
+		Play.Run(3);
+		Near(Own(all[0]).TransformPoint(0, 0, -2), Follower(all[0], 6).transform.position);
+	}
+
+	[Fact]
+	public void TeamRulesBreakByTheTouchingUsersTeam()
+	{
+		Copy[] all = Game(3);
+		all[0].Click("Options");
+		all[0].Click(all[0].After("[Break Enemy Bonds]"));
+		all[0].Click("Options");
+		Started(all);
+		Assert.Equal(new[] { 0, 1, 0 }, Teams(all[0], all));
+		Touch(all[1], 5);
+		Touch(all[2], 7);
+		Play.Run(3);
+		// Friendly fire on, break enemy bonds off.
+		Touch(all[0], 5);
+		Assert.True(Follower(all[0], 5).bonded);
+		Touch(all[0], 7);
+		Assert.False(Follower(all[0], 7).bonded);
+	}
+
+	[Fact]
+	public void BreakingObjectWearsABondDownOnTheServerAndClientsSeeTheFollower()
+	{
+		Copy[] all = Started(Game(2));
+		Touch(all[1], 6, 3.5f);
+		ViralFollowerNetwork seen = Follower(all[1], 6);
+		Assert.True(seen.bonded && seen.bondLink.activeSelf);
+		Near(Follower(all[0], 6).transform.position, seen.transform.position);
+		Transform breaker = all[0].Find("Breaker 1").transform;
+		for (int hit = 1; hit <= 2; hit++)
+		{
+			breaker.position = Follower(all[0], 6).transform.position;
+			Play.Run(0.2f);
+			breaker.position = new Vector3(-20, 0, 20);
+			Play.Run(1.5f);
+			Assert.Equal(hit == 1 ? "50" : "0", seen.Hp.text);
+		}
+		Assert.False(seen.bonded || seen.bondLink.activeSelf);
+	}
 }
