@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -248,5 +249,124 @@ public class NetworkTests
 			Assert.Equal(hit == 1 ? "50" : "0", seen.Hp.text);
 		}
 		Assert.False(seen.bonded || seen.bondLink.activeSelf);
+	}
+
+	[Fact]
+	public void TimeRunsOutToGameOverAndTheResultOnEveryCopy()
+	{
+		Copy[] all = Game(2);
+		Fields(all[0]).totalGameTime = 12;
+		Started(all);
+		foreach (var seen in Play.Seen(20, all))
+			Assert.Subset(seen, new[] { "Time [ 0 : 11 ]", "10 Seconds Left", "5 Seconds Left", "GAME OVER", "Game was a Tie" }.ToHashSet());
+
+		// A red user's point wins for red; End Game ends it early.
+		all = Started(Game(2));
+		Touch(all[1], 6);
+		Play.Run(0.2f);
+		Assert.True(all[1].Shows("[ Red 1 : 0 Blue ]"));
+		all[0].Click("End Game");
+		Assert.False(Fields(all[0]).gameStarted);
+		Assert.Contains("Team Red Won", Play.Seen(8, all[1])[0]);
+	}
+
+	[Fact]
+	public void ChatSendsLinesToEveryCopyAndKeepsTheLast25()
+	{
+		Copy[] all = Started(Game(2));
+		foreach (Copy c in all)
+			c.Key(KeyCode.Tab);
+		all[1].Click(">");
+		Assert.True(all[1].Shows("Chat Window"));
+		for (int i = 1; i <= 26; i++)
+		{
+			all[1].Type("line " + i);
+			all[1].Click(">", Copy.Step);
+		}
+		Play.Run(0.1f);
+		foreach (Copy c in all)
+		{
+			string[] lines = c.Controls.Where(x => x.Kind == "Label").Select(x => x.Text).ToArray();
+			Assert.Equal(25, lines.Length);
+			Assert.Equal(Own(all[1]).name + " : line 2", lines[0]);
+			Assert.Equal(Own(all[1]).name + " : line 26", lines[24]);
+		}
+	}
+
+	[Fact]
+	public void ManagerListsClientsWithTheirVotesAndKicks()
+	{
+		Copy[] all = Game(3);
+		// The client sees X beside the other client, and complains about them once.
+		all[1].Click("X", 0.5f);
+		all[1].Click("X", 0.5f);
+		all[0].Click("Manager");
+		Assert.True(all[0].Shows("Total Users 2") && all[0].Shows("IP : 127.0.0.1"));
+		Assert.Equal(new[] { "Votes : 0", "Votes : 1" }, all[0].Controls.Where(x => x.Text.StartsWith("Votes")).Select(x => x.Text).OrderBy(t => t));
+		Assert.Contains(all[0].Controls, x => x.Text.StartsWith("AllocatedID"));
+		all[0].Click("X", 0.5f);
+		Assert.True(all[0].Shows("#Players : 2"));
+		Assert.Single(all.Skip(1), c => c.Shows("FollowMe Net Example"));
+	}
+
+	[Fact]
+	public void UserJoiningDuringAGameGetsAFreeLeader()
+	{
+		Copy[] all = Game(3, 1);
+		Started(all.Take(2).ToArray());
+		all[2].Click("Connect", 0.5f);
+		foreach (Copy c in all.Take(2))
+			Assert.Equal("Remote", c.Find(Own(all[2]).name).tag);
+		Assert.Equal(2, all[2].Objects.Count(o => o.tag == "Remote"));
+	}
+
+	[Fact]
+	public void QuitLeavesTheGameAndSpaceLocksTheCursor()
+	{
+		Copy[] all = Started(Game(3));
+		string leader = Own(all[2]).name;
+		all[2].Click("Quit", 0.5f);
+		Assert.All(all.Take(2), c => Assert.True(c.Shows("#Players : 2")));
+		Assert.Equal(NetworkViewID.unassigned, all[0].Get<ViralLeaderNetwork>(leader).GetViewID());
+		all[0].Click("Quit", 2);
+		Assert.True(all[1].Shows("FollowMe Net Example") && all[2].Shows("No Games Found.."));
+		all[0].Key(KeyCode.Space);
+		Play.Run(Copy.Step);
+		Assert.EndsWith("cursor locked", all[0].Screen());
+		all[0].Key(KeyCode.Space);
+		Play.Run(Copy.Step);
+		Assert.EndsWith("cursor free", all[0].Screen());
+		Play.NoErrors(all);
+	}
+
+	[Fact]
+	public void MessagesShowOneAtATimeAndOnOthersWhenSent()
+	{
+		Copy[] all = Game(2);
+		NetworkUtilities utilities = all[0].Get<NetworkUtilities>("Network");
+		utilities.AddMessage("to all", 1, true);
+		utilities.AddMessage("here only", 1, false);
+		var seen = new[] { new HashSet<string>(), new HashSet<string>() };
+		for (int i = 0; i < 300; i++)
+		{
+			HashSet<string>[] now = Play.Seen(Copy.Step, all);
+			Assert.False(now[0].Contains("to all") && now[0].Contains("here only"));
+			seen[0].UnionWith(now[0]);
+			seen[1].UnionWith(now[1]);
+		}
+		Assert.Subset(seen[0], new HashSet<string> { "to all", "here only" });
+		Assert.Contains("to all", seen[1]);
+		Assert.DoesNotContain("here only", seen[1]);
+	}
+
+	[Fact]
+	public void EachCopysCameraFollowsItsOwnLeader()
+	{
+		Copy[] all = Started(Game(2));
+		foreach (Copy c in all)
+			Near(Own(c).position + new Vector3(0, 5, -15), c.Find("Main Camera").transform.position);
+		all[1].Key(KeyCode.C);
+		Play.Run(5);
+		Near(Own(all[1]).TransformPoint(0, 10, -15), all[1].Find("Main Camera").transform.position);
 	}
 }
