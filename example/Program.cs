@@ -15,15 +15,13 @@ foreach (Copy copy in Copy.All)
 
 Copy peer = Copy.All[0];
 string line;
-while ((line = Console.ReadLine()) != null)
-{
+while ((line = Console.ReadLine()) != null) {
 	string[] words = line.Trim().Split(' ', 2);
 	string rest = words.Length > 1 ? words[1].Trim() : "";
 	int last = rest.LastIndexOf(' ');
 	string head = last < 0 ? rest : rest.Substring(0, last).Trim(), tail = last < 0 ? "" : rest.Substring(last + 1);
 	float.TryParse(tail, NumberStyles.Float, CultureInfo.InvariantCulture, out float value);
-	switch (words[0])
-	{
+	switch (words[0]) {
 		case "": break;
 		case "peer":
 			if (int.TryParse(rest, out int number) && number >= 1 && number <= Copy.All.Count)

@@ -3,17 +3,14 @@
 using System;
 using UnityEngine;
 
-public static class Scenes
-{
-	public static void Register()
-	{
+public static class Scenes {
+	public static void Register() {
 		Copy.Scenes["Menu"] = Menu;
 		Copy.Scenes["Demo Scene"] = Demo;
 		Copy.Scenes["Network"] = Network;
 	}
 
-	static GameObject Make(string name, Vector3 position, params Type[] components)
-	{
+	static GameObject Make(string name, Vector3 position, params Type[] components) {
 		var go = new GameObject(name);
 		go.transform.position = position;
 		foreach (Type t in components)
@@ -21,20 +18,17 @@ public static class Scenes
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string name, Vector3 offset)
-	{
+	static GameObject Child(GameObject parent, string name, Vector3 offset) {
 		GameObject child = Make(name, parent.transform.position + offset);
 		child.transform.parent = parent.transform;
 		return child;
 	}
 
-	static void Menu()
-	{
+	static void Menu() {
 		Make("Main Camera", new Vector3(0, 1, -10), typeof(mens), typeof(onwas)).GetComponent<mens>().skiss = new GUISkin();
 	}
 
-	static void Demo()
-	{
+	static void Demo() {
 		GameObject player = Make("Player", Vector3.zero, typeof(ViralLeader), typeof(Rigidbody), typeof(Collider), typeof(SettingsHUD));
 		player.tag = "Player";
 		player.GetComponent<SettingsHUD>().leader = player.GetComponent<ViralLeader>();
@@ -46,8 +40,7 @@ public static class Scenes
 		Make("Main Camera", new Vector3(0, 10, -10), typeof(ViralCamera)).GetComponent<ViralCamera>().target = player.transform;
 	}
 
-	static void Network()
-	{
+	static void Network() {
 		GameObject net = Make("Network", Vector3.zero, typeof(NetworkView), typeof(NetworkManager), typeof(NetworkController), typeof(NetworkUtilities), typeof(NetworkMenu));
 		var manager = net.GetComponent<NetworkManager>();
 		var controller = net.GetComponent<NetworkController>();
@@ -59,13 +52,11 @@ public static class Scenes
 		controller.minUsersForGameStart = 1;
 		controller.gameManager = Make("Game Manager", Vector3.zero, typeof(NetworkView), typeof(NetworkGameManager)).GetComponent<NetworkGameManager>();
 		controller.gameManager.networkController = controller;
-		for (int i = 0; i < 4; i++)
-		{
+		for (int i = 0; i < 4; i++) {
 			GameObject leader = Make("Leader " + (i + 1), new Vector3(10 * i - 15, 0, -30), typeof(ViralLeaderNetwork), typeof(NetworkView), typeof(Rigidbody), typeof(Collider));
 			leader.GetComponent<ViralLeaderNetwork>().indicator = Child(leader, "Indicator", new Vector3(0, 1, 0)).transform;
 		}
-		for (int i = 0; i < 12; i++)
-		{
+		for (int i = 0; i < 12; i++) {
 			GameObject follower = Make("Follower " + (i + 1), new Vector3(10 * (i % 4) - 15, 0, 10 * (i / 4) - 10),
 				typeof(ViralFollowerNetwork), typeof(NetworkView), typeof(Rigidbody), typeof(Collider));
 			var script = follower.GetComponent<ViralFollowerNetwork>();

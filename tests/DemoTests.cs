@@ -2,11 +2,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class DemoTests
-{
+public class DemoTests {
 	// Demo Scene with the spawner stopped and followers placed by hand, after one step.
-	static Copy Demo(out ViralLeader leader, params float[] followersAhead)
-	{
+	static Copy Demo(out ViralLeader leader, params float[] followersAhead) {
 		Copy demo = Play.Start("Demo Scene")[0];
 		ViralSpawner spawner = demo.Get<ViralSpawner>("Spawner");
 		spawner.maxSpawn = 0;
@@ -18,8 +16,7 @@ public class DemoTests
 	}
 
 	// Drives the leader straight ahead into followers 5, 10 and 15 ahead, then lets the chain settle.
-	static Copy Chain(out ViralLeader leader)
-	{
+	static Copy Chain(out ViralLeader leader) {
 		Copy demo = Demo(out leader, 5, 10, 15);
 		demo.Axis("Vertical", 1);
 		Play.Run(1.7f);
@@ -29,14 +26,12 @@ public class DemoTests
 		return demo;
 	}
 
-	static void Near(Vector3 expected, Vector3 actual, float within = 0.05f)
-	{
+	static void Near(Vector3 expected, Vector3 actual, float within = 0.05f) {
 		Assert.True(Vector3.Distance(expected, actual) < within, "expected " + expected + ", was " + actual);
 	}
 
 	[Fact]
-	public void SpawnerPlacesFollowersAtWholePlacesUpToMaxSpawn()
-	{
+	public void SpawnerPlacesFollowersAtWholePlacesUpToMaxSpawn() {
 		Copy demo = Play.Start("Demo Scene")[0];
 		demo.Get<ViralLeader>("Player").followersCanBond = false;
 		Play.Run(Copy.Step);
@@ -46,8 +41,7 @@ public class DemoTests
 		Play.Run(30);
 		GameObject[] followers = demo.Objects.Where(o => o.GetComponent<ViralFollower>()).ToArray();
 		Assert.Equal(10, followers.Length);
-		foreach (GameObject f in followers)
-		{
+		foreach (GameObject f in followers) {
 			Vector3 p = f.transform.position;
 			Assert.Equal("Follower", f.tag);
 			Assert.True(p.x == (int)p.x && p.z == (int)p.z && p.x >= -20 && p.x <= 19 && p.z >= -20 && p.z <= 19, p.ToString());
@@ -56,8 +50,7 @@ public class DemoTests
 	}
 
 	[Fact]
-	public void LeaderMovesAlongItsFacingAndTurns()
-	{
+	public void LeaderMovesAlongItsFacingAndTurns() {
 		Copy demo = Demo(out ViralLeader leader);
 		demo.Axis("Vertical", 1);
 		Play.Run(1);
@@ -74,12 +67,10 @@ public class DemoTests
 	}
 
 	[Fact]
-	public void LeaderBondsFollowersIntoAChainThatFollowsIt()
-	{
+	public void LeaderBondsFollowersIntoAChainThatFollowsIt() {
 		Copy demo = Chain(out ViralLeader leader);
 		Transform anchor = leader.transform;
-		foreach (ViralFollower link in leader.followers)
-		{
+		foreach (ViralFollower link in leader.followers) {
 			Near(anchor.TransformPoint(0, 0, -leader.bondDistance), link.transform.position);
 			Near(Vector3.zero, link.transform.rotation * Vector3.forward - (anchor.position - link.transform.position).normalized);
 			anchor = link.transform;
@@ -100,8 +91,7 @@ public class DemoTests
 	[Theory]
 	[InlineData(1, true, 1)]
 	[InlineData(50, false, 0)]
-	public void LeaderBondsOnlyBelowMaxFollowersAndWhileFollowersBond(int maxFollowers, bool followersCanBond, int bonded)
-	{
+	public void LeaderBondsOnlyBelowMaxFollowersAndWhileFollowersBond(int maxFollowers, bool followersCanBond, int bonded) {
 		Copy demo = Demo(out ViralLeader leader, 5, 10);
 		leader.maxFollowers = maxFollowers;
 		leader.followersCanBond = followersCanBond;
@@ -114,8 +104,7 @@ public class DemoTests
 	[InlineData(true, false, 2)]
 	[InlineData(true, true, 1)]
 	[InlineData(false, false, 3)]
-	public void BreakingForceBreaksAFollowerAndWithMassBreakingTheLinksBehind(bool followersCanBreak, bool breakWithParent, int left)
-	{
+	public void BreakingForceBreaksAFollowerAndWithMassBreakingTheLinksBehind(bool followersCanBreak, bool breakWithParent, int left) {
 		Copy demo = Chain(out ViralLeader leader);
 		leader.followersCanBreak = followersCanBreak;
 		leader.followersBreakWithParent = breakWithParent;
@@ -133,8 +122,7 @@ public class DemoTests
 	[Theory]
 	[InlineData(true, 2)]
 	[InlineData(false, 3)]
-	public void LeaderTouchingItsOwnFollowerBreaksItWhenItCanBreakFollowers(bool canBreakFollowers, int left)
-	{
+	public void LeaderTouchingItsOwnFollowerBreaksItWhenItCanBreakFollowers(bool canBreakFollowers, int left) {
 		Copy demo = Chain(out ViralLeader leader);
 		leader.canBreakFollowers = canBreakFollowers;
 		leader.transform.position = leader.followers[2].transform.position;
@@ -143,8 +131,7 @@ public class DemoTests
 	}
 
 	[Fact]
-	public void HudShowsAndSwitchesTheLeader()
-	{
+	public void HudShowsAndSwitchesTheLeader() {
 		Copy demo = Demo(out ViralLeader leader, 0.5f);
 		Play.Run(Copy.Step);
 		Assert.True(demo.Shows("Following : 1/50"));
@@ -173,8 +160,7 @@ public class DemoTests
 	}
 
 	[Fact]
-	public void CameraCyclesFixedOrbitAndChaseOnC()
-	{
+	public void CameraCyclesFixedOrbitAndChaseOnC() {
 		Copy demo = Demo(out ViralLeader leader);
 		Transform camera = demo.Find("Main Camera").transform;
 		leader.transform.position = new Vector3(3, 0, 4);

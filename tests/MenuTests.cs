@@ -2,11 +2,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class MenuTests
-{
+public class MenuTests {
 	[Fact]
-	public void MenuButtonLoadsDemoScene()
-	{
+	public void MenuButtonLoadsDemoScene() {
 		Copy menu = Play.Start("Menu")[0];
 		Play.Run(Copy.Step);
 		Assert.Equal("Button \"\"", menu.Controls.Single().ToString());
@@ -16,8 +14,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void InterstitialIsShownOnLoadAndOnDemand()
-	{
+	public void InterstitialIsShownOnLoadAndOnDemand() {
 		Copy menu = Play.Start("Menu")[0];
 		menu.Get<onwas>("Main Camera").TestDeviceID = "phone";
 		Play.Run(Copy.Step);

@@ -3,11 +3,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class NetworkTests
-{
+public class NetworkTests {
 	// The Network scene on that many copies: the first hosts, the others join it in turn.
-	static Copy[] Game(int copies, int joining = int.MaxValue)
-	{
+	static Copy[] Game(int copies, int joining = int.MaxValue) {
 		Copy[] all = Play.Start("Network", copies);
 		all[0].Click("Host", 1.5f);
 		foreach (Copy c in all.Skip(1).Take(joining))
@@ -16,8 +14,7 @@ public class NetworkTests
 	}
 
 	// Every client ready, then the server starts a game; leaders come a second later.
-	static Copy[] Started(Copy[] all)
-	{
+	static Copy[] Started(Copy[] all) {
 		foreach (Copy c in all.Skip(1))
 			c.Press("Ready");
 		Play.Run(0.5f);
@@ -25,8 +22,7 @@ public class NetworkTests
 		return all;
 	}
 
-	static NetworkPlayer Player(Copy c)
-	{
+	static NetworkPlayer Player(Copy c) {
 		c.Enter();
 		return Network.player;
 	}
@@ -39,20 +35,17 @@ public class NetworkTests
 	static int[] Teams(Copy on, Copy[] all) { return all.Select(u => Net(on).GetUser(Player(u)).team).ToArray(); }
 
 	// Puts the copy's own leader on a follower as that copy sees it.
-	static void Touch(Copy c, int follower, float wait = 0.5f)
-	{
+	static void Touch(Copy c, int follower, float wait = 0.5f) {
 		Own(c).position = Follower(c, follower).transform.position;
 		Play.Run(wait);
 	}
 
-	static void Near(Vector3 expected, Vector3 actual)
-	{
+	static void Near(Vector3 expected, Vector3 actual) {
 		Assert.True(Vector3.Distance(expected, actual) < 0.1f, "expected " + expected + ", was " + actual);
 	}
 
 	[Fact]
-	public void ConnectionTestLogsItsResult()
-	{
+	public void ConnectionTestLogsItsResult() {
 		Copy c = Play.Start("Network")[0];
 		Play.Run(0.5f);
 		Assert.Empty(c.Log);
@@ -62,8 +55,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void HostRegistersTheGameThatTheListShows()
-	{
+	public void HostRegistersTheGameThatTheListShows() {
 		Copy[] all = Play.Start("Network", 3);
 		Play.Run(1.5f);
 		Assert.True(all[2].Shows("No Games Found.."));
@@ -77,8 +69,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void JoinListsEveryUserSortedByNameAndAFullServerRefuses()
-	{
+	public void JoinListsEveryUserSortedByNameAndAFullServerRefuses() {
 		Copy[] all = Game(5);
 		Assert.Equal(4, Users(all[0]).Length);
 		string[] names = Net(all[0]).playerList.Select(u => u.name).ToArray();
@@ -91,8 +82,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ReadyMarksTheUserOnEveryCopy()
-	{
+	public void ReadyMarksTheUserOnEveryCopy() {
 		Copy[] all = Game(2);
 		all[1].Click("Ready", 0.5f);
 		Assert.All(all, c => Assert.Single(c.Controls, x => x.Text == "*"));
@@ -101,8 +91,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void NewUsersGoToTheSmallerTeamAndSwapsKeepTeamsBalanced()
-	{
+	public void NewUsersGoToTheSmallerTeamAndSwapsKeepTeamsBalanced() {
 		Copy[] all = Game(4);
 		Assert.Equal(new[] { 0, 1, 0, 1 }, Teams(all[0], all));
 		Assert.True(all[1].Shows("----Team Blue ----") && all[1].Shows("----Team Red ----"));
@@ -114,8 +103,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ServerSetsTheOptionsBeforeAGameAndClientsOnlySeeThem()
-	{
+	public void ServerSetsTheOptionsBeforeAGameAndClientsOnlySeeThem() {
 		Copy[] all = Game(2);
 		foreach (Copy c in all)
 			c.Press("Options");
@@ -125,8 +113,7 @@ public class NetworkTests
 			all[0].Press(all[0].After(option));
 		all[1].Press(all[1].After("[Follower break with Parent]"));
 		Play.Run(0.5f);
-		foreach (Copy c in all)
-		{
+		foreach (Copy c in all) {
 			GameFields f = Fields(c);
 			Assert.Equal(new[] { false, false, false, false, true },
 				new[] { f.isTeamGame, f.breakOwnTeamBonds, f.breakOwnBonds, f.breakEnemyBonds, f.followersBreakWithParent });
@@ -139,8 +126,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void StartNeedsEnoughReadyUsersThenGivesEachUserALeaderToControl()
-	{
+	public void StartNeedsEnoughReadyUsersThenGivesEachUserALeaderToControl() {
 		Copy[] all = Game(2, 0);
 		all[0].Click("Start");
 		Assert.Contains("1 Players Needed", Play.Seen(2, all[0])[0]);
@@ -149,8 +135,7 @@ public class NetworkTests
 		Assert.Contains("Players Not Ready", Play.Seen(3, all[0])[0]);
 		Started(all);
 		Assert.True(Fields(all[1]).gameStarted);
-		foreach (Copy c in all)
-		{
+		foreach (Copy c in all) {
 			Assert.Single(c.Objects, o => o.tag == "Remote");
 			Assert.Equal("User : " + Own(c).name, Users(c)[System.Array.IndexOf(all, c) == 0 ? 0 : 1]);
 		}
@@ -165,8 +150,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void LeadersBondFreeFollowersAndBreakOthersInAFreeForAllAndTheirOwn()
-	{
+	public void LeadersBondFreeFollowersAndBreakOthersInAFreeForAllAndTheirOwn() {
 		Copy[] all = Game(2);
 		all[0].Click("Options");
 		all[0].Click(all[0].After("[Is Team Game]"));
@@ -194,11 +178,9 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ServerSortingSecondBondsFollowersToItsOwnLeader()
-	{
+	public void ServerSortingSecondBondsFollowersToItsOwnLeader() {
 		Copy[] all = Play.Start("Network", 2);
-		UnityEngine.Random.seed = Enumerable.Range(0, 100).First(s =>
-		{
+		UnityEngine.Random.seed = Enumerable.Range(0, 100).First(s => {
 			UnityEngine.Random.seed = s;
 			return string.Compare("Guest" + UnityEngine.Random.Range(0, 100), "Guest" + UnityEngine.Random.Range(0, 100)) > 0;
 		});
@@ -213,8 +195,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void TeamRulesBreakByTheTouchingUsersTeam()
-	{
+	public void TeamRulesBreakByTheTouchingUsersTeam() {
 		Copy[] all = Game(3);
 		all[0].Click("Options");
 		all[0].Click(all[0].After("[Break Enemy Bonds]"));
@@ -232,16 +213,14 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void BreakingObjectWearsABondDownOnTheServerAndClientsSeeTheFollower()
-	{
+	public void BreakingObjectWearsABondDownOnTheServerAndClientsSeeTheFollower() {
 		Copy[] all = Started(Game(2));
 		Touch(all[1], 6, 3.5f);
 		ViralFollowerNetwork seen = Follower(all[1], 6);
 		Assert.True(seen.bonded && seen.bondLink.activeSelf);
 		Near(Follower(all[0], 6).transform.position, seen.transform.position);
 		Transform breaker = all[0].Find("Breaker 1").transform;
-		for (int hit = 1; hit <= 2; hit++)
-		{
+		for (int hit = 1; hit <= 2; hit++) {
 			breaker.position = Follower(all[0], 6).transform.position;
 			Play.Run(0.2f);
 			breaker.position = new Vector3(-20, 0, 20);
@@ -252,8 +231,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void TimeRunsOutToGameOverAndTheResultOnEveryCopy()
-	{
+	public void TimeRunsOutToGameOverAndTheResultOnEveryCopy() {
 		Copy[] all = Game(2);
 		Fields(all[0]).totalGameTime = 12;
 		Started(all);
@@ -271,21 +249,18 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ChatSendsLinesToEveryCopyAndKeepsTheLast25()
-	{
+	public void ChatSendsLinesToEveryCopyAndKeepsTheLast25() {
 		Copy[] all = Started(Game(2));
 		foreach (Copy c in all)
 			c.Key(KeyCode.Tab);
 		all[1].Click(">");
 		Assert.True(all[1].Shows("Chat Window"));
-		for (int i = 1; i <= 26; i++)
-		{
+		for (int i = 1; i <= 26; i++) {
 			all[1].Type("line " + i);
 			all[1].Click(">", Copy.Step);
 		}
 		Play.Run(0.1f);
-		foreach (Copy c in all)
-		{
+		foreach (Copy c in all) {
 			string[] lines = c.Controls.Where(x => x.Kind == "Label").Select(x => x.Text).ToArray();
 			Assert.Equal(25, lines.Length);
 			Assert.Equal(Own(all[1]).name + " : line 2", lines[0]);
@@ -294,8 +269,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void ManagerListsClientsWithTheirVotesAndKicks()
-	{
+	public void ManagerListsClientsWithTheirVotesAndKicks() {
 		Copy[] all = Game(3);
 		// The client sees X beside the other client, and complains about them once.
 		all[1].Click("X", 0.5f);
@@ -310,8 +284,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void UserJoiningDuringAGameGetsAFreeLeader()
-	{
+	public void UserJoiningDuringAGameGetsAFreeLeader() {
 		Copy[] all = Game(3, 1);
 		Started(all.Take(2).ToArray());
 		all[2].Click("Connect", 0.5f);
@@ -321,8 +294,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void QuitLeavesTheGameAndSpaceLocksTheCursor()
-	{
+	public void QuitLeavesTheGameAndSpaceLocksTheCursor() {
 		Copy[] all = Started(Game(3));
 		string leader = Own(all[2]).name;
 		all[2].Click("Quit", 0.5f);
@@ -340,15 +312,13 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void MessagesShowOneAtATimeAndOnOthersWhenSent()
-	{
+	public void MessagesShowOneAtATimeAndOnOthersWhenSent() {
 		Copy[] all = Game(2);
 		NetworkUtilities utilities = all[0].Get<NetworkUtilities>("Network");
 		utilities.AddMessage("to all", 1, true);
 		utilities.AddMessage("here only", 1, false);
 		var seen = new[] { new HashSet<string>(), new HashSet<string>() };
-		for (int i = 0; i < 300; i++)
-		{
+		for (int i = 0; i < 300; i++) {
 			HashSet<string>[] now = Play.Seen(Copy.Step, all);
 			Assert.False(now[0].Contains("to all") && now[0].Contains("here only"));
 			seen[0].UnionWith(now[0]);
@@ -360,8 +330,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void EachCopysCameraFollowsItsOwnLeader()
-	{
+	public void EachCopysCameraFollowsItsOwnLeader() {
 		Copy[] all = Started(Game(2));
 		foreach (Copy c in all)
 			Near(Own(c).position + new Vector3(0, 5, -15), c.Find("Main Camera").transform.position);

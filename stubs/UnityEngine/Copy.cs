@@ -16,7 +16,6 @@ namespace UnityEngine {
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
 		public static Action<string> Output = Console.WriteLine;
 		public static Copy Current { get; private set; }
-		internal static float time;
 		internal static int frame;
 
 		public readonly int Number;
@@ -56,7 +55,6 @@ namespace UnityEngine {
 			All.Clear();
 			MasterServer.hosts.Clear();
 			Current = null;
-			time = 0;
 			frame = 0;
 		}
 
@@ -102,7 +100,7 @@ namespace UnityEngine {
 
 		// Takes a built object out of the running scene, as a prefab to instantiate.
 		public static GameObject Prefab(GameObject go) {
-			foreach (Transform t in go.transform.GetComponentsInChildren(typeof(Transform)))
+			foreach (Transform t in go.GetComponentsInChildren(typeof(Transform)))
 				Current.Objects.Remove(t.gameObject);
 			return go;
 		}
@@ -120,7 +118,6 @@ namespace UnityEngine {
 
 		public static void Run(float seconds) {
 			for (int n = Mathf.RoundToInt(seconds / Step); n > 0; n--) {
-				time += Step;
 				frame++;
 				foreach (Copy copy in All.ToArray())
 					copy.Frame();
@@ -145,7 +142,7 @@ namespace UnityEngine {
 			}
 			Send("Update");
 			foreach (Coroutine c in coroutines.ToArray())
-				if (c.frame < frame && time >= c.wakeAt)
+				if (c.frame < frame && Time.time >= c.wakeAt)
 					c.Resume();
 
 			Physics();

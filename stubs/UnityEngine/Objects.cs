@@ -136,8 +136,6 @@ namespace UnityEngine {
 		public NetworkView networkView { get { return gameObject.GetComponent<NetworkView>(); } }
 		public Rigidbody rigidbody { get { return gameObject.GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return gameObject.GetComponent<Collider>(); } }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-		public Component[] GetComponentsInChildren(Type type) { return gameObject.GetComponentsInChildren(type); }
 	}
 
 	public class MonoBehaviour : Component {
@@ -264,7 +262,7 @@ namespace UnityEngine {
 	}
 
 	public static class Time {
-		public static float time { get { return Copy.time; } }
+		public static float time { get { return Copy.frame * Copy.Step; } }
 		public static float deltaTime { get { return Copy.Step; } }
 	}
 
