@@ -255,6 +255,7 @@ public class NetworkTests {
 			c.Key(KeyCode.Tab);
 		all[1].Click(">");
 		Assert.True(all[1].Shows("Chat Window"));
+		Assert.DoesNotContain(all[1].Controls, x => x.Kind == "Label");
 		for (int i = 1; i <= 26; i++) {
 			all[1].Type("line " + i);
 			all[1].Click(">", Copy.Step);

@@ -83,16 +83,23 @@ namespace UnityEngine {
 
 		public void SetActive(bool value) { activeSelf = value; }
 
-		// Adds a component; its null public fields of a kind the engine serialises get empty
-		// values, as a loaded scene gives them.
+		// The value a loaded scene gives a null field of a kind the engine serialises.
+		static object Empty(Type t) {
+			if (t == typeof(string))
+				return "";
+			if (t.IsArray)
+				return Array.CreateInstance(t.GetElementType(), 0);
+			bool list = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+			return list || t.IsSerializable && !typeof(Object).IsAssignableFrom(t) ? Activator.CreateInstance(t) : null;
+		}
+
+		// Adds a component; its null public fields get the values a loaded scene gives them.
 		public Component AddComponent(Type type) {
 			var c = (Component)Activator.CreateInstance(type);
 			c.gameObject = this;
 			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
 				if (f.GetValue(c) == null && !f.IsNotSerialized)
-					f.SetValue(c, f.FieldType == typeof(string) ? "" : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
-						: !typeof(Object).IsAssignableFrom(f.FieldType) && (f.FieldType.IsSerializable || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-						? Activator.CreateInstance(f.FieldType) : null);
+					f.SetValue(c, Empty(f.FieldType));
 			components.Add(c);
 			if (c is MonoBehaviour)
 				Copy.Register(type);
