@@ -242,8 +242,8 @@ public class ViralLeaderNetwork : MonoBehaviour
 					// rules below allow it; the server still decides.
 					bool canBreakBond = false;	
 
-					// The follower's owning team is compared with the team of this copy's own
-					// user. If they match, breakOwnTeamBonds applies, otherwise breakEnemyBonds.
+					// The follower's owning team is compared with the team of the local user, who
+					// touched it. If they match, breakOwnTeamBonds applies, otherwise breakEnemyBonds.
 					// A non-team game always allows it.
 					if (gameManager.gameFields.isTeamGame)
 					{
