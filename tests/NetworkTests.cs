@@ -34,6 +34,13 @@ public class NetworkTests {
 	static string[] Users(Copy c) { return c.Controls.Where(x => x.Text.StartsWith("User : ")).Select(x => x.Text).ToArray(); }
 	static int[] Teams(Copy on, Copy[] all) { return all.Select(u => Net(on).GetUser(Player(u)).team).ToArray(); }
 
+	// The server flips one game option on its Options view.
+	static void Switch(Copy server, string option) {
+		server.Click("Options");
+		server.Click(server.After(option));
+		server.Click("Options");
+	}
+
 	// Puts the copy's own leader on a follower as that copy sees it.
 	static void Touch(Copy c, int follower, float wait = 0.5f) {
 		Own(c).position = Follower(c, follower).transform.position;
@@ -120,8 +127,7 @@ public class NetworkTests {
 		}
 		all[0].Click("Options");
 		Started(all);
-		all[0].Click("Options");
-		all[0].Click(all[0].After("[Is Team Game]"));
+		Switch(all[0], "[Is Team Game]");
 		Assert.False(Fields(all[0]).isTeamGame);
 	}
 
@@ -152,9 +158,7 @@ public class NetworkTests {
 	[Fact]
 	public void LeadersBondFreeFollowersAndBreakOthersInAFreeForAllAndTheirOwn() {
 		Copy[] all = Game(2);
-		all[0].Click("Options");
-		all[0].Click(all[0].After("[Is Team Game]"));
-		all[0].Click("Options");
+		Switch(all[0], "[Is Team Game]");
 		Started(all);
 		Touch(all[1], 6);
 		foreach (Copy c in all)
@@ -197,9 +201,7 @@ public class NetworkTests {
 	[Fact]
 	public void TeamRulesBreakByTheTouchingUsersTeam() {
 		Copy[] all = Game(3);
-		all[0].Click("Options");
-		all[0].Click(all[0].After("[Break Enemy Bonds]"));
-		all[0].Click("Options");
+		Switch(all[0], "[Break Enemy Bonds]");
 		Started(all);
 		Assert.Equal(new[] { 0, 1, 0 }, Teams(all[0], all));
 		Touch(all[1], 5);
