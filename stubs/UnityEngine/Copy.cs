@@ -165,9 +165,13 @@ namespace UnityEngine {
 			}
 		}
 
+		// The components of the active objects, in scene order.
+		internal IEnumerable<Component> Components() {
+			return Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components);
+		}
+
 		MonoBehaviour[] Scripts(bool startedOnly) {
-			return Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>()
-				.Where(s => !startedOnly || s.started).ToArray();
+			return Components().OfType<MonoBehaviour>().Where(s => !startedOnly || s.started).ToArray();
 		}
 
 		internal void Send(string message, params object[] args) {

@@ -159,7 +159,7 @@ namespace UnityEngine {
 				run(here);
 			if (mode == RPCMode.OthersBuffered || mode == RPCMode.AllBuffered)
 				s.buffer.Add((here.player, run));
-			foreach ((NetworkPlayer p, Copy to) in s.Members.ToArray())
+			foreach ((NetworkPlayer p, Copy to) in s.Members)
 				if (target != null ? p == target : mode == RPCMode.Server ? to == s.server : to != here)
 					s.Post(to, () => run(to));
 		}

@@ -57,8 +57,7 @@ namespace UnityEngine {
 
 		// An array of the asked type, in scene order.
 		public static Object[] FindObjectsOfType(Type type) {
-			Component[] found = Copy.Current.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components)
-				.Where(type.IsInstanceOfType).ToArray();
+			Component[] found = Copy.Current.Components().Where(type.IsInstanceOfType).ToArray();
 			var result = (Object[])Array.CreateInstance(type, found.Length);
 			Array.Copy(found, result, found.Length);
 			return result;
