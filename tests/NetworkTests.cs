@@ -85,6 +85,10 @@ public class NetworkTests {
 			Assert.Equal(names, Net(c).playerList.Select(u => u.name));
 		Assert.Equal("Failed To Connect(SS) info : TooManyConnectedPlayers", all[4].Log.Last());
 		Assert.True(all[4].Shows("FollowMe Net Example"));
+		// The refused copy may try again, and joins once a client has quit; that client may connect again.
+		all[3].Click("Quit", 1.5f);
+		all[4].Click("Connect", 0.5f);
+		Assert.True(all[4].Shows("#Players : 4") && all[3].Shows("Connect"));
 		Play.NoErrors(all);
 	}
 
@@ -95,6 +99,10 @@ public class NetworkTests {
 		Assert.All(all, c => Assert.Single(c.Controls, x => x.Text == "*"));
 		all[1].Click("Ready", 0.5f);
 		Assert.All(all, c => Assert.DoesNotContain(c.Controls, x => x.Text == "*"));
+		// Starting a game clears the marks; after it, one press marks the client again.
+		Started(all)[0].Click("End Game");
+		all[1].Click("Ready", 0.5f);
+		Assert.All(all, c => Assert.Single(c.Controls, x => x.Text == "*"));
 	}
 
 	[Fact]
@@ -311,6 +319,22 @@ public class NetworkTests {
 		all[0].Key(KeyCode.Space);
 		Play.Run(Copy.Step);
 		Assert.EndsWith("cursor free", all[0].Screen());
+		Play.NoErrors(all);
+	}
+
+	[Fact]
+	public void AfterTheServerQuitsAGameHostingAgainGivesAFreshLobbyAndGame() {
+		Copy[] all = Started(Game(2));
+		all[0].Click("Quit", 1);
+		all[0].Click("Host", 1.5f);
+		Assert.True(all[0].Shows("Start") && all[0].Shows("#Players : 1") && all[0].Shows("Time [ 0 : 0 ]"));
+		all[1].Click("Connect", 0.5f);
+		Started(all);
+		foreach (Copy c in all) {
+			Assert.Equal(new[] { "Leader 3", "Leader 4" }, c.Objects.Where(o => o.name.StartsWith("Leader")).Select(o => o.name));
+			Assert.Single(c.Objects, o => o.tag == "Remote");
+			Assert.Equal(Net(c).GetUser(Player(c)).name, Own(c).name);
+		}
 		Play.NoErrors(all);
 	}
 

@@ -41,6 +41,8 @@ public class NetworkController:MonoBehaviour {
   }
 
   public void DeInitialize() {
+    this.localReadyStatus = 0;
+    this.gameManager.DeInitialize();
   }
 
   public void Hide() {
@@ -70,6 +72,7 @@ public class NetworkController:MonoBehaviour {
   }
 
   public void ResetPlayerList() {
+    this.localReadyStatus = 0;
     foreach (UserClass user in playerList) {
       user.score = 0;
       user.isReady = 0;

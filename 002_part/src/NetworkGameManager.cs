@@ -121,6 +121,20 @@ public class NetworkGameManager : MonoBehaviour {
 		}
 	}
 	
+	// Ends on this copy alone what a game left running, once the connection is gone: no RPC.
+	public void DeInitialize () {
+		gameFields.gameStarted = false;
+		gameFields.currentGameTime = 0;
+		
+		for(int i = 0 ; i < followerModels.Length ; i++){
+			followerModels[i].bonded = false;
+			followerModels[i].currentOwnedTeam = -1;
+		}
+		
+		for(int i = 0 ; i < userModels.Length ; i++)
+        	userModels[i].DeInitializeNet(NetworkViewID.unassigned);
+	}
+	
 	[RPC]
 	public void ResetGame () {
 		networkController.ResetPlayerList();

@@ -88,6 +88,7 @@ public class NetworkManager : MonoBehaviour {
 	//FAIL TO CONNECT TO SERVER
 	public void OnFailedToConnect(NetworkConnectionError info) {
 		Debug.Log("Failed To Connect(SS) info : " + info);		
+		nowConnecting = false;
 	}
 	
 	//CONNECT TO SERVER
@@ -115,6 +116,7 @@ public class NetworkManager : MonoBehaviour {
 	public void OnDisconnectedFromServer (NetworkDisconnection info){
 
 			isConnected = false;
+			nowConnecting = false;
 			netController.DeInitialize();
 
 		if (Network.isServer){
