@@ -49,7 +49,7 @@ public static class Scenes {
 		menu.netManager = manager;
 		menu.netController = controller;
 		controller.utilities = net.GetComponent<NetworkUtilities>();
-		controller.minUsersForGameStart = 1;
+		controller.minUsersForGameStart = 2;
 		controller.gameManager = Make("Game Manager", Vector3.zero, typeof(NetworkView), typeof(NetworkGameManager)).GetComponent<NetworkGameManager>();
 		controller.gameManager.networkController = controller;
 		for (int i = 0; i < 4; i++) {

@@ -107,14 +107,16 @@ public class NetworkTests {
 
 	[Fact]
 	public void NewUsersGoToTheSmallerTeamAndSwapsKeepTeamsBalanced() {
-		Copy[] all = Game(4);
-		Assert.Equal(new[] { 0, 1, 0, 1 }, Teams(all[0], all));
+		Copy[] all = Game(4, 2);
+		Assert.Equal(new[] { 0, 1, 0 }, Teams(all[0], all.Take(3).ToArray()));
 		Assert.True(all[1].Shows("----Team Blue ----") && all[1].Shows("----Team Red ----"));
-		// Blue 2 : red 2 lets a blue client go red; blue 1 : red 3 refuses the server.
+		// Blue 2 : red 1 lets a blue client go red, and the next user joins blue; at 2 : 2 neither side may swap.
 		all[2].Click("Swap Team", 0.5f);
+		all[3].Click("Connect", 0.5f);
 		all[0].Click("Swap Team", 0.5f);
+		all[1].Click("Swap Team", 0.5f);
 		foreach (Copy c in all)
-			Assert.Equal(new[] { 0, 1, 1, 1 }, Teams(c, all));
+			Assert.Equal(new[] { 0, 1, 1, 0 }, Teams(c, all));
 	}
 
 	[Fact]
@@ -143,7 +145,7 @@ public class NetworkTests {
 	public void StartNeedsEnoughReadyUsersThenGivesEachUserALeaderToControl() {
 		Copy[] all = Game(2, 0);
 		all[0].Click("Start");
-		Assert.Contains("1 Players Needed", Play.Seen(2, all[0])[0]);
+		Assert.Contains("2 Players Needed", Play.Seen(2, all[0])[0]);
 		all[1].Click("Connect", 0.5f);
 		all[0].Click("Start");
 		Assert.Contains("Players Not Ready", Play.Seen(3, all[0])[0]);
@@ -246,7 +248,7 @@ public class NetworkTests {
 		Fields(all[0]).totalGameTime = 12;
 		Started(all);
 		foreach (var seen in Play.Seen(20, all))
-			Assert.Subset(seen, new[] { "Time [ 0 : 11 ]", "10 Seconds Left", "5 Seconds Left", "GAME OVER", "Game was a Tie" }.ToHashSet());
+			Assert.Subset(seen, new[] { "Time [ 00:11 ]", "10 Seconds Left", "5 Seconds Left", "GAME OVER", "Game was a Tie" }.ToHashSet());
 
 		// A red user's point wins for red; End Game ends it early.
 		all = Started(Game(2));
@@ -327,7 +329,7 @@ public class NetworkTests {
 		Copy[] all = Started(Game(2));
 		all[0].Click("Quit", 1);
 		all[0].Click("Host", 1.5f);
-		Assert.True(all[0].Shows("Start") && all[0].Shows("#Players : 1") && all[0].Shows("Time [ 0 : 0 ]"));
+		Assert.True(all[0].Shows("Start") && all[0].Shows("#Players : 1") && all[0].Shows("Time [ 00:00 ]"));
 		all[1].Click("Connect", 0.5f);
 		Started(all);
 		foreach (Copy c in all) {

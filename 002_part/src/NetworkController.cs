@@ -23,6 +23,7 @@ public class NetworkController:MonoBehaviour {
   public NetworkUtilities utilities;
   public int minUsersForGameStart;
   private Vector2 scrollPosition = new Vector2();
+  private Vector2 scrollPositionRed = new Vector2();
   private Rect mainWindowRect = new Rect(Screen.width/2 - 250, Screen.height/2 - 200, 500, 400);
   private Rect chatWindowRect = new Rect(0, Screen.height - 150, 300, 150);
 
@@ -162,7 +163,7 @@ public class NetworkController:MonoBehaviour {
           if (GUILayout.Button("End Game", GUILayout.Width(80)))
             this.EndGame();
         } else if (GUILayout.Button("Start", GUILayout.Width(80))) {
-          if (this.playerList.Count > this.minUsersForGameStart)
+          if (this.playerList.Count >= this.minUsersForGameStart)
           this.StartGame();
           else
           this.utilities.AddMessage(this.minUsersForGameStart + " Players Needed", 2, false);
@@ -250,7 +251,7 @@ public class NetworkController:MonoBehaviour {
     }
     GUILayout.EndScrollView();
     GUILayout.Box("----Team Red ----");
-    this.scrollPosition = GUILayout.BeginScrollView(this.scrollPosition);
+    this.scrollPositionRed = GUILayout.BeginScrollView(this.scrollPositionRed);
     foreach (UserClass user in playerList) {
       GUILayout.BeginHorizontal();
       if (user.team == 1)
@@ -436,12 +437,12 @@ public class NetworkController:MonoBehaviour {
     for (int i = 0; i < playerList.Count; i++) {
       if (netPlr == this.playerList[i].netPlr) {
         if (this.playerList[i].team == 0) {
-          if (Mathf.Abs(this.playersInTeamBlue - (this.playersInTeamRed + 1)) < 2) {
+          if (Mathf.Abs(this.playersInTeamBlue - 1 - (this.playersInTeamRed + 1)) < 2) {
             this.playerList[i].team = 1;
             this.networkView.RPC("TeamSwapResponse", RPCMode.OthersBuffered, netPlr, 1);
           }
         } else {
-          if (Mathf.Abs(this.playersInTeamBlue + 1 - this.playersInTeamRed) < 2) {
+          if (Mathf.Abs(this.playersInTeamBlue + 1 - (this.playersInTeamRed - 1)) < 2) {
             this.playerList[i].team = 0;
             this.networkView.RPC("TeamSwapResponse", RPCMode.OthersBuffered, netPlr, 0);
           }

@@ -102,9 +102,9 @@ public class NetworkGameManager : MonoBehaviour {
 				str = "Game was a Tie";
 			else
 				str = "Team Red Won";
+			
+			networkController.utilities.AddMessage(str,15,true);
 		}
-		
-		networkController.utilities.AddMessage(str,15,true);
 		
 		for(int i = 0 ; i < followerModels.Length ; i++){	
 			followerModels[i].followerID = i;
@@ -271,9 +271,10 @@ public class NetworkGameManager : MonoBehaviour {
 	
 	
 	[RPC]
-	public void RequestingDamageBond ( int followerID, NetworkPlayer player, int dmg ) {
+	public void RequestingDamageBond ( int followerID, NetworkPlayer player, int dmg, NetworkMessageInfo info = new NetworkMessageInfo() ) {
 		
-		if(followerHash.Contains(followerID)){
+		// Only the server's own breaking objects damage bonds: a direct call's sender is player 0, the server.
+		if(followerHash.Contains(followerID) && info.sender == Network.player){
 			Debug.Log("Bond Damage Request : " + followerID);
 			ViralFollowerNetwork flwr = null;	
 			flwr = followerHash[followerID] as ViralFollowerNetwork;
@@ -286,9 +287,10 @@ public class NetworkGameManager : MonoBehaviour {
 	}
 	
 	[RPC]
-	public void RequestingNewBond ( int followerID, NetworkPlayer player ) {
+	public void RequestingNewBond ( int followerID, NetworkPlayer player, NetworkMessageInfo info = new NetworkMessageInfo() ) {
 		
-		if(followerHash.Contains(followerID)){
+		// A user asks for a bond for itself alone; the server's direct call has the server as sender.
+		if(followerHash.Contains(followerID) && info.sender == player){
 			 
 			ViralFollowerNetwork flwr = null;	
 			flwr = followerHash[followerID] as ViralFollowerNetwork;
@@ -331,9 +333,10 @@ public class NetworkGameManager : MonoBehaviour {
 	#endregion
 		
 	[RPC]
-	public void UpdateFollowerPosition ( int followerID, NetworkPlayer player, Vector3 pos, Quaternion rot ) {
+	public void UpdateFollowerPosition ( int followerID, NetworkPlayer player, Vector3 pos, Quaternion rot, NetworkMessageInfo info = new NetworkMessageInfo() ) {
 		
-		if(followerHash.Contains(followerID)){
+		// Only the follower's owner moves it.
+		if(followerHash.Contains(followerID) && info.sender == player){
 			 
 			ViralFollowerNetwork flwr = null;	
 			flwr = followerHash[followerID] as ViralFollowerNetwork;
@@ -395,7 +398,7 @@ public class NetworkGameManager : MonoBehaviour {
 			
 			string timeTxt = string.Format("{0:00}:{1:00}",min,sec);
 		
-			GUI.Box(new Rect(Screen.width / 2 - 125, 0, 100, 35),"Time [ " + min + " : " + sec + " ]");
+			GUI.Box(new Rect(Screen.width / 2 - 125, 0, 100, 35),"Time [ " + timeTxt + " ]");
 			if(gameFields.isTeamGame)
 			GUI.Box(new Rect(Screen.width / 2 - 25, 0, 150, 35),"[ Red " + gameFields.teamRedScore + " : " + gameFields.teamBlueScore + " Blue ]");
 			else

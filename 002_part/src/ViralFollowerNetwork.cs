@@ -196,9 +196,10 @@ public class ViralFollowerNetwork : MonoBehaviour
 					}
 				}
 			}
-			else
+			else if (m_TimestampCount > 0)
 			{
 				//Simply take our last position and set it, since no interpolation is possible.
+				// Before the first state has come the follower stays where it is.
 				State tmp = m_BufferedState[0];
 				// No state is newer than timeBack, so the newest is applied as is with no
 				// extrapolation.

@@ -228,8 +228,11 @@ namespace UnityEngine {
 			MethodInfo m = Method(target.GetType(), name);
 			if (m == null)
 				return false;
+			int count = m.GetParameters().Length;
+			if (args.Length == count + 1 && args[count] is NetworkMessageInfo)
+				args = args.Take(count).ToArray();
 			try {
-				m.Invoke(target, m.GetParameters().Length == 0 ? null : args);
+				m.Invoke(target, count == 0 ? null : args);
 			} catch (TargetInvocationException e) {
 				Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + " in " + target.GetType().Name + "." + name
 					+ "\n" + e.InnerException.StackTrace);

@@ -30,6 +30,7 @@ namespace UnityEngine {
 
 	public struct NetworkMessageInfo {
 		public double timestamp;
+		public NetworkPlayer sender;
 	}
 
 	// The values of one state update, written by the view's owner and read in the same order.
@@ -154,7 +155,9 @@ namespace UnityEngine {
 				return;
 			}
 			int index = view.index;
-			Action<Copy> run = to => to.Call(index, name, args);
+			// The receiver's method may take the message's info, with its sender, as its last parameter.
+			object[] sent = args.Append(new NetworkMessageInfo { timestamp = time, sender = here.player }).ToArray();
+			Action<Copy> run = to => to.Call(index, name, sent);
 			if (mode == RPCMode.All || mode == RPCMode.AllBuffered)
 				run(here);
 			if (mode == RPCMode.OthersBuffered || mode == RPCMode.AllBuffered)
