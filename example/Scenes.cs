@@ -25,7 +25,7 @@ public static class Scenes {
 	}
 
 	static void Menu() {
-		Make("Main Camera", new Vector3(0, 1, -10), typeof(mens), typeof(onwas)).GetComponent<mens>().skiss = new GUISkin();
+		Make("Main Camera", new Vector3(0, 1, -10), typeof(MainMenu), typeof(InterstitialAd)).GetComponent<MainMenu>().skiss = new GUISkin();
 	}
 
 	static void Demo() {

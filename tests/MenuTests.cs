@@ -16,14 +16,14 @@ public class MenuTests {
 	[Fact]
 	public void InterstitialIsShownOnLoadAndOnDemand() {
 		Copy menu = Play.Start("Menu")[0];
-		menu.Get<onwas>("Main Camera").TestDeviceID = "phone";
+		menu.Get<InterstitialAd>("Main Camera").TestDeviceID = "phone";
 		Play.Run(Copy.Step);
 		Assert.Equal(new[] { "Interstitial loaded for YOUR_AD_UNIT_ID on test device phone", "Interstitial shown for YOUR_AD_UNIT_ID" }, menu.Log);
 		menu.Find("Main Camera").SendMessage("showInterstitial");
 		Assert.Equal(2, menu.Log.Count(l => l == "Interstitial shown for YOUR_AD_UNIT_ID"));
 
 		menu = Play.Start("Menu")[0];
-		menu.Get<onwas>("Main Camera").ShowInterstitialOnLoad = false;
+		menu.Get<InterstitialAd>("Main Camera").ShowInterstitialOnLoad = false;
 		Play.Run(Copy.Step);
 		Assert.Equal(new[] { "Interstitial loaded for YOUR_AD_UNIT_ID" }, menu.Log);
 	}

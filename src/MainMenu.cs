@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 [System.Serializable]
-public class mens : MonoBehaviour
+public class MainMenu : MonoBehaviour
 {
   public Texture btnTexture;
 	public GUISkin skiss;

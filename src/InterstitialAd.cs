@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class onwas : MonoBehaviour {
+public class InterstitialAd : MonoBehaviour {
 	/// <summary>
 	/// Static, so each started instance replaces the object all instances use.
 	/// </summary>
