@@ -54,7 +54,7 @@ public class NetworkController:MonoBehaviour {
     if (this.AllUsersReady() == true) {
       if (this.gameManager.gameFields.gameStarted == false) {
         this.networkView.RPC("StartingGame", RPCMode.Others);
-        serverStatistics.msgsSent = serverStatistics.msgsSent + 1;
+        serverStatistics.msgsSent++;
         StartCoroutine(gameManager.StartGame(playerList, 1));
         this.gameStarting = Time.time + 3;
       }
@@ -81,9 +81,8 @@ public class NetworkController:MonoBehaviour {
   }
 
   public void Update() { 
-    bool tmp = true;
     if (Input.GetKeyDown(KeyCode.Space)) {
-      if (Screen.lockCursor == tmp)
+      if (Screen.lockCursor)
         Screen.lockCursor = false;
       else
         Screen.lockCursor = true;
@@ -153,7 +152,6 @@ public class NetworkController:MonoBehaviour {
   }
 
   private void FollowMeNetLobby(int id) {
-    bool tmp = true;
     GUILayout.BeginHorizontal();
     if (this.showServerOptions == false && this.showServerManager == false) {
       if (Network.isClient)
@@ -182,12 +180,12 @@ public class NetworkController:MonoBehaviour {
     GUILayout.FlexibleSpace();
     if (GUILayout.Button("Options", GUILayout.Width(80))) {
       this.showServerManager = false;
-      this.showServerOptions = (this.showServerOptions == tmp) ? false : true;
+      this.showServerOptions = !this.showServerOptions;
     }
     if (Network.isServer == true) {
       if (GUILayout.Button("Manager", GUILayout.Width(80))) {
         this.showServerOptions = false;
-        this.showServerManager = (this.showServerManager == tmp) ? false : true;
+        this.showServerManager = !this.showServerManager;
       }
     } else if (GUILayout.Button("Ready", GUILayout.Width(80))) {
       this.localReadyStatus = (this.localReadyStatus == 0) ? 1 : 0;
@@ -408,7 +406,7 @@ public class NetworkController:MonoBehaviour {
     System.Array.Sort(temp, new CompareByName());
     playerList.Clear();
     for (int i = 0; i < temp.Length; i++)
-      playerList.Add(temp[i] as UserClass);
+      playerList.Add(temp[i]);
   }
 
   [RPC]
@@ -423,9 +421,8 @@ public class NetworkController:MonoBehaviour {
 
   [RPC]
   public void UserComplaint(NetworkViewID violatorID, NetworkViewID reporter) {
-    List<NetworkViewID> votingSystem = null;
     if (!this.userComplaintTable.ContainsKey(violatorID)) {
-      votingSystem = new List<NetworkViewID>();
+      List<NetworkViewID> votingSystem = new List<NetworkViewID>();
       votingSystem.Add(reporter);
       this.userComplaintTable.Add(violatorID, votingSystem);
     } else

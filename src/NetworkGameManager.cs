@@ -238,8 +238,7 @@ public class NetworkGameManager : MonoBehaviour {
 		
 		if(followerHash.Contains(followerID)){
 			Debug.Log("Bond Break Request : " + followerID);
-			ViralFollowerNetwork flwr = null;	
-			flwr = followerHash[followerID] as ViralFollowerNetwork;
+			ViralFollowerNetwork flwr = followerHash[followerID] as ViralFollowerNetwork;
 			
 			if(flwr.currentNetworkPlayer == player && flwr.bonded && Time.time > flwr.collideWithUserTimer){
 				
@@ -276,8 +275,7 @@ public class NetworkGameManager : MonoBehaviour {
 		// Only the server's own breaking objects damage bonds: a direct call's sender is player 0, the server.
 		if(followerHash.Contains(followerID) && info.sender == Network.player){
 			Debug.Log("Bond Damage Request : " + followerID);
-			ViralFollowerNetwork flwr = null;	
-			flwr = followerHash[followerID] as ViralFollowerNetwork;
+			ViralFollowerNetwork flwr = followerHash[followerID] as ViralFollowerNetwork;
 			
 			if(flwr.currentNetworkPlayer == player && flwr.bonded && Time.time > flwr.collideWithUserTimer){
 				flwr.bondHealth -= dmg;						
@@ -292,8 +290,7 @@ public class NetworkGameManager : MonoBehaviour {
 		// A user asks for a bond for itself alone; the server's direct call has the server as sender.
 		if(followerHash.Contains(followerID) && info.sender == player){
 			 
-			ViralFollowerNetwork flwr = null;	
-			flwr = followerHash[followerID] as ViralFollowerNetwork;
+			ViralFollowerNetwork flwr = followerHash[followerID] as ViralFollowerNetwork;
 			
 			if(flwr.currentNetworkPlayer == Network.player && !flwr.bonded && Time.time > flwr.collideWithUserTimer){
 				
@@ -303,9 +300,7 @@ public class NetworkGameManager : MonoBehaviour {
 				flwr.collideWithUserTimer = Time.time + 3;
 				flwr.currentOwnedTeam = networkController.GetUser(player).team;
 				
-				int userID;	
-				
-				for(userID = 0 ; userID < userModels.Length ; userID++)
+				for(int userID = 0 ; userID < userModels.Length ; userID++)
 					if(player == Network.player && userModels[userID].currentNetworkPlayer == player){
 						userModels[userID].BondRequestRespose(followerID,player);						
 						break;
@@ -338,8 +333,7 @@ public class NetworkGameManager : MonoBehaviour {
 		// Only the follower's owner moves it.
 		if(followerHash.Contains(followerID) && info.sender == player){
 			 
-			ViralFollowerNetwork flwr = null;	
-			flwr = followerHash[followerID] as ViralFollowerNetwork;
+			ViralFollowerNetwork flwr = followerHash[followerID] as ViralFollowerNetwork;
 			
 			
 			if(flwr.currentNetworkPlayer == player){

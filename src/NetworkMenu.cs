@@ -69,10 +69,9 @@ public class NetworkMenu : MonoBehaviour {
 					
 					GUILayout.BeginHorizontal();
 						i = 1;
-						string hostInfo;					
-						hostInfo = hosts.gameName + " ";						
+						string hostInfo = hosts.gameName + " ";						
 							GUILayout.Box(" ",GUILayout.Width(15),GUILayout.Height(20));
-							GUILayout.Label("" + hostInfo,GUILayout.Width(125));													
+							GUILayout.Label(hostInfo,GUILayout.Width(125));													
 							GUILayout.Space(1);	
 							GUILayout.Label("" + hosts.connectedPlayers + " : " + hosts.playerLimit,GUILayout.Width(60));							
 							GUILayout.Space(1);

@@ -12,7 +12,7 @@ public class ViralBreakingForceNetwork : MonoBehaviour
 	public virtual void Start()
 	{
 		//Get reference to the game manager
-		gameManager = (NetworkGameManager)FindObjectOfType(typeof(NetworkGameManager)) as NetworkGameManager;
+		gameManager = (NetworkGameManager)FindObjectOfType(typeof(NetworkGameManager));
 	}
 	
 	//If colliding with other then break their bond
@@ -25,7 +25,7 @@ public class ViralBreakingForceNetwork : MonoBehaviour
 			if (Network.isServer)
 			{
 				// Get their information
-				ViralFollowerNetwork vf = (ViralFollowerNetwork)obj.gameObject.GetComponent(typeof(ViralFollowerNetwork)) as ViralFollowerNetwork;
+				ViralFollowerNetwork vf = (ViralFollowerNetwork)obj.gameObject.GetComponent(typeof(ViralFollowerNetwork));
 				// Request for their follower to be damaged
 				gameManager.RequestingDamageBond(vf.followerID, vf.currentNetworkPlayer, (int)force);					
 			}

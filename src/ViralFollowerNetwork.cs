@@ -73,17 +73,14 @@ public class ViralFollowerNetwork : MonoBehaviour
 	// LateUpdate
 	public virtual void  LateUpdate()
 	{
-		//Toggle
-		bool toggle = true;
-
 		// Client has to interpolate towards server computed transform
 		if (Network.isClient && rigidbody.isKinematic == false)
 			rigidbody.isKinematic = true;
 		
 		// Bond Link
-		if (bonded && bondLink && bondLink.activeSelf != toggle)
+		if (bonded && bondLink && !bondLink.activeSelf)
 			bondLink.SetActive(true);
-		else if (!bonded && bondLink && bondLink.activeSelf == true)
+		else if (!bonded && bondLink && bondLink.activeSelf)
 			bondLink.SetActive(false);
 
 		// Bond Health
@@ -200,11 +197,10 @@ public class ViralFollowerNetwork : MonoBehaviour
 			{
 				//Simply take our last position and set it, since no interpolation is possible.
 				// Before the first state has come the follower stays where it is.
-				State tmp = m_BufferedState[0];
 				// No state is newer than timeBack, so the newest is applied as is with no
 				// extrapolation.
-				transform.position = tmp.pos;
-				transform.rotation = tmp.rot;
+				transform.position = m_BufferedState[0].pos;
+				transform.rotation = m_BufferedState[0].rot;
 			}
 		}
 	}

@@ -54,7 +54,7 @@ public class ViralLeaderNetwork : MonoBehaviour
 	// Get reference, first called
 	public virtual  void  Start()
 	{
-		gameManager = (NetworkGameManager)FindObjectOfType (typeof(NetworkGameManager)) as NetworkGameManager;
+		gameManager = (NetworkGameManager)FindObjectOfType (typeof(NetworkGameManager));
 		//Cache transform
 		myTransform = transform;
 
@@ -66,11 +66,7 @@ public class ViralLeaderNetwork : MonoBehaviour
 		// With no followers the leader's own transform is returned, so the indicator hovers over
 		// the leader.
 		if (followers.Count > 0)
-		{
-			Transform lastFollower;
-			lastFollower = followers[followers.Count - 1].transform;
-			return lastFollower;
-		}
+			return followers[followers.Count - 1].transform;
 		return myTransform;
 	}
 	
@@ -153,7 +149,6 @@ public class ViralLeaderNetwork : MonoBehaviour
 		vDirection = Input.GetAxis("Vertical");
 
 		//Standard first person control
-		moveDirection = new Vector3();
 		moveDirection = new Vector3(0,0,vDirection);
 		myTransform.Translate(moveDirection*Time.deltaTime*moveSpeed);
 		// Turn rate is hDirection * 100 * turnSpeed degrees per second; full input with turnSpeed
@@ -210,7 +205,7 @@ public class ViralLeaderNetwork : MonoBehaviour
 				// The wanted position is bondDistance behind the anchor along its local z; with
 				// bondDistance 2 the follower sits 2 units behind, facing the anchor. Clients send
 				// one RPC per follower per frame; the server applies it directly.
-				wantedRotation = Quaternion.LookRotation(anchor.position - follower.transform.position , anchor.up);
+				wantedRotation = Quaternion.LookRotation(anchor.position - follower.position , anchor.up);
 				
 				// Update this followers position and rotation
 				if (Network.isClient)
@@ -341,7 +336,7 @@ public class ViralLeaderNetwork : MonoBehaviour
 	public virtual void UpdateScoreCommand(NetworkViewID userID, int score)
 	{
 		// Looked up by view ID here, not by NetworkPlayer.
-		UserClass user = gameManager.networkController.GetUser(userID) as UserClass;
+		UserClass user = gameManager.networkController.GetUser(userID);
 		user.score = score;
 	}
 }
