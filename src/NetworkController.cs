@@ -481,9 +481,6 @@ public class NetworkController:MonoBehaviour {
       }
     }
   }
-
-  public void Main() {
-  }
 }
 
 [System.Serializable]

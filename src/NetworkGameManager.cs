@@ -399,6 +399,4 @@ public class NetworkGameManager : MonoBehaviour {
 			GUI.Box(new Rect(Screen.width / 2 - 25, 0, 150, 35),string.Empty);
 		}
 	}
-
-	public void Main () {}
 }

@@ -217,6 +217,4 @@ public class NetworkManager : MonoBehaviour {
 			
 		}				
 	}
-	
-	public void Main () {}
 }

@@ -105,7 +105,4 @@ public class NetworkMenu : MonoBehaviour {
 			}
 		GUILayout.EndHorizontal();
 	}
-	
-	
-	public void Main () {}
 }
