@@ -197,7 +197,7 @@ public class NetworkController:MonoBehaviour {
     else if (this.showServerOptions == true)
       this.ShowOptions();
     else if (this.gameManager.gameFields.isTeamGame == true)
-      this.SlipUserList();
+      this.SplitUserList();
     else if (this.playerList != null) {
       scrollPosition = GUILayout.BeginScrollView(scrollPosition);
       foreach (UserClass user in playerList) {
@@ -238,7 +238,7 @@ public class NetworkController:MonoBehaviour {
     }
   }
 
-  private void SlipUserList() {
+  private void SplitUserList() {
     GUILayout.Box("----Team Blue ----");
     this.scrollPosition = GUILayout.BeginScrollView(this.scrollPosition);
     foreach (UserClass user in playerList) {

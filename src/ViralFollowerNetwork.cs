@@ -126,26 +126,26 @@ public class ViralFollowerNetwork : MonoBehaviour
 			stream.Serialize(ref tmpQuat);
 			
 			//Make sure that the state variables are in order
-			for (int var = m_BufferedState.Length - 1; var >= 1; var--)
-				m_BufferedState[var] = m_BufferedState[var - 1];
+			for (int i = m_BufferedState.Length - 1; i >= 1; i--)
+				m_BufferedState[i] = m_BufferedState[i - 1];
 			
 			// Recieve state
-			State m = new State();
+			State state = new State();
 			// The sender's timestamp on the network clock, compared later against Network.time.
-			m.timestamp = info.timestamp;
-			m.pos = tmpPos;
-			m.rot = tmpQuat;
-			m_BufferedState[0] = m;
+			state.timestamp = info.timestamp;
+			state.pos = tmpPos;
+			state.rot = tmpQuat;
+			m_BufferedState[0] = state;
 			
 			// Timestamp
 			m_TimestampCount = Mathf.Min(m_TimestampCount + 1, m_BufferedState.Length);
 			
 			// Check ordering of buffer
-			for (int var2 = 0; var2 < m_TimestampCount - 1; var2++)
+			for (int i = 0; i < m_TimestampCount - 1; i++)
 			{
 				// Timestamps should fall as the index rises. An out-of-order packet is only
 				// logged, not reordered.
-				if (m_BufferedState[var2].timestamp < m_BufferedState[var2 + 1].timestamp)
+				if (m_BufferedState[i].timestamp < m_BufferedState[i + 1].timestamp)
 					Debug.Log("State inconsistent");
 			}			
 		}
